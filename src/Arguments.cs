@@ -1,0 +1,95 @@
+using System;
+
+/// <summary>
+/// Arguments class to parse commandline arguments.
+/// </summary>
+class Arguments
+{
+  /// <summary>
+  /// Initializes a new instance of the Arguments class.
+  /// </summary>
+  /// <param name="args">An array of commandline arguments.</param>
+  public Arguments(string[] args)
+  {
+    string tmpStr;
+    // Any argument that matches no option becomes the source path, and the last one wins. With no
+    // /r: or an empty one, the result path is the source, so it is signed in place.
+    for (int i = 0; i < args.Length; i++)
+    {
+      tmpStr = args[i];
+      // Prefixes are case-sensitive and tested in this order, so "/rm" is not taken by "/r:". Any
+      // argument starting with "/s" counts as silent. An empty "/p:" gives an empty password,
+      // which SignPackage treats as none.
+      if (tmpStr.StartsWith("/r:"))
+        m_resultPath = tmpStr.Substring(3);
+      else if (tmpStr.StartsWith("/c:"))
+        m_certificatePath = tmpStr.Substring(3);
+      else if (tmpStr.StartsWith("/p:"))
+        m_password = tmpStr.Substring(3);
+      else if (tmpStr.StartsWith("/s")) //Silent
+        m_silent = true;
+      else if (tmpStr.StartsWith("/?")) //Display Help
+        m_showHelp = true;
+      else if (tmpStr.StartsWith("/rm")) //Remove Signatures
+        m_removeSig = true;
+      else
+        m_sourcePath = tmpStr;
+    }
+
+    //if empty, sign the add-in file itself.
+    if (string.IsNullOrEmpty(m_resultPath))
+      m_resultPath = m_sourcePath;
+  }
+
+  /// <summary>
+  /// Determines whether console application run in silent mode.
+  /// </summary>
+  /// <returns>Whether console application run in silent mode.</returns>
+  private bool m_silent;
+  [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+  public bool IsSilent() { return m_silent; }
+
+  /// <summary>
+  /// Determines whether show help for console application.
+  /// </summary>
+  /// <returns>Whether show help for console application.</returns>
+  private bool m_showHelp;
+  [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+  public bool IsShowHelp() { return m_showHelp; }
+
+  /// <summary>
+  /// Determines whether to remove all signature.
+  /// </summary>
+  /// <returns>Whether to remove all signatures.</returns>
+  private bool m_removeSig;
+  [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
+  public bool IsRemoveSig() { return m_removeSig; }
+
+  /// <summary>
+  /// Property for get source path
+  /// </summary>
+  /// <returns>Source file path.</returns>
+  private string m_sourcePath;
+  public string SourcePath() { return m_sourcePath; }
+
+  /// <summary>
+  /// Property for get the path that signed package will be saved to.
+  /// </summary>
+  /// <returns>Output file path.</returns>
+  private string m_resultPath;
+  public string ResultPath() { return m_resultPath; }
+
+  /// <summary>
+  /// Property for get the path of the certificate file.
+  /// </summary>
+  /// <returns>Certificate file path</returns>
+  private string m_certificatePath;
+  public string CertificatePath() { return m_certificatePath; }
+
+  /// <summary>
+  /// Property for get the certificate's password.
+  /// </summary>
+  /// <returns>Certificate's Password</returns>
+  private string m_password;
+  public string Password() { return m_password; }
+}
