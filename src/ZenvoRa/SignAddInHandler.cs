@@ -280,6 +280,33 @@ namespace ZenvoRa
       return certificates.Count > 0 ? certificates[0] : null;
     }
 
+    /// <summary>
+    /// Creates a new empty folder of its own under the system temp folder. DeleteFile removes it
+    /// with all it holds.
+    /// </summary>
+    internal static string GetTempPathW()
+    {
+      string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+      Directory.CreateDirectory(path);
+      return path;
+    }
+
+    internal static void ExtractFile(string file, string folder)
+    {
+      System.IO.Compression.ZipFile.ExtractToDirectory(file, folder);
+    }
+
+    /// <summary>
+    /// Removes a file, or a folder with all it holds.
+    /// </summary>
+    internal static void DeleteFile(string path)
+    {
+      if (Directory.Exists(path))
+        Directory.Delete(path, true);
+      else
+        File.Delete(path);
+    }
+
     internal static void CopyFiles(string sourcePath, string targetPath)
     {
       try

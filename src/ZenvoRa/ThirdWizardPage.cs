@@ -172,6 +172,43 @@ namespace ZenvoRa
         private CheckBox m_validCheckBox;
         internal Label label4;
 
+        /// <summary>
+        /// Reads the signatures of the source file, lists their signers and shows the first. The
+        /// controls that Remove All Signatures disabled are enabled again.
+        /// </summary>
+        public override bool OnSetActive()
+        {
+            GetWizard().SetWizardButtons(WizardButton.Back | WizardButton.Next);
+            m_sigCol = SignAddInHandler.GetSignature(SignAddInHandler.GetSourceFileName());
+            m_signedByComboBox.Items.Clear();
+            foreach (DigitalSignature signature in m_sigCol)
+                m_signedByComboBox.Items.Add(signature.Signer);
+            m_signedByComboBox.Enabled = true;
+            m_showCertificateButton.Enabled = true;
+            m_deleteCertificateButton.Enabled = true;
+            m_trustedCheckBox.Enabled = true;
+            m_validCheckBox.Enabled = true;
+            label1.Text = "This file already contains one or more digital signatures.";
+            m_index = 0;
+            m_signedByComboBox.SelectedIndex = m_index;
+            ShowSignature();
+            return true;
+        }
+
+        private void m_signedByComboBox_SelectionChangeCommitted(object sender, EventArgs e)
+        {
+            m_index = m_signedByComboBox.SelectedIndex;
+            ShowSignature();
+        }
+
+        private void ShowSignature()
+        {
+            DigitalSignature signature = m_sigCol[m_index];
+            m_SignedDate.Text = signature.SigningTime.ToString("g");
+            m_trustedCheckBox.Checked = signature.IsTrusted;
+            m_validCheckBox.Checked = signature.IsValid;
+        }
+
         private void m_showCertificateButton_Click(object sender, EventArgs e)
         {
             // The page's window handle is passed so the certificate dialog has this page as its
