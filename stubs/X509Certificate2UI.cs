@@ -7,7 +7,6 @@ namespace System.Security.Cryptography.X509Certificates
   public enum X509SelectionFlag
   {
     SingleSelection,
-    MultiSelection,
   }
 
   public static class X509Certificate2UI
@@ -21,7 +20,7 @@ namespace System.Security.Cryptography.X509Certificates
     }
 
     /// <summary>
-    /// Lists the certificates by subject under the message; OK returns those selected, Cancel an
+    /// Lists the certificates by subject under the message; OK returns the one selected, Cancel an
     /// empty collection.
     /// </summary>
     public static X509Certificate2Collection SelectFromCollection(X509Certificate2Collection certificates,
@@ -33,7 +32,6 @@ namespace System.Security.Cryptography.X509Certificates
         ListBox list = new ListBox();
         list.Dock = DockStyle.Fill;
         list.DisplayMember = "Subject";
-        list.SelectionMode = selectionFlag == X509SelectionFlag.MultiSelection ? SelectionMode.MultiExtended : SelectionMode.One;
         foreach (X509Certificate2 certificate in certificates)
           list.Items.Add(certificate);
         Label label = new Label();
