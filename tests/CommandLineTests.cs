@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using Xunit;
 
@@ -37,6 +38,19 @@ namespace ZenvoRa.Tests
       Assert.Equal(Text("SignSucceeded"), texts.Last());
       Assert.True(Signatures(result).Single().IsValid);
       Assert.Empty(Directory.GetDirectories(Path.GetTempPath()).Except(tempFolders));
+
+      // Two names that differ only in case can't both be parts, so the rebuilt package is partial.
+      string clash = MakeAddIn("clash.addin", asPackage: false);
+      using (ZipArchive zip = ZipFile.Open(clash, ZipArchiveMode.Update))
+      {
+        zip.CreateEntry("readme.txt");
+        zip.CreateEntry("README.txt");
+      }
+      SignAddInHandler.SetSourceFileName(null);
+      SignAddInHandler.ResetPackageState();
+      texts = Run(clash, "/c:" + Pfx, "/p:" + Password, "/r:" + In("clash.out.addin")).ToArray();
+      Assert.Equal(Text("ERROR_FailToSign"), texts.Last());
+      Assert.False(File.Exists(In("clash.out.addin")));
     }
 
     [Fact]

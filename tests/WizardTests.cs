@@ -7,9 +7,6 @@ namespace ZenvoRa.Tests
 {
   public class WizardTests : AddInTest
   {
-    /// <summary>
-    /// WizardForm keeps its pages in a static list, so this is the only test that makes one.
-    /// </summary>
     [Fact]
     public void WizardRefusesAMissingFileThenSignsASignedOneAgain()
     {
@@ -45,6 +42,15 @@ namespace ZenvoRa.Tests
         Assert.True(wizard.IsDisposed);
       }
       Assert.Equal(2, Signatures(In("out.addin")).Count(signature => signature.IsValid));
+
+      // A second wizard in the same process starts on its own first page.
+      using (WizardForm wizard = new WizardForm())
+      {
+        wizard.Show();
+        Assert.IsType<FirstWizardPage>(Shown(wizard));
+        Click(wizard, "m_nextButton");
+        Assert.IsType<SecondWizardPage>(Shown(wizard));
+      }
     }
 
     private static WizardPage Shown(WizardForm wizard)

@@ -365,11 +365,10 @@ namespace ZenvoRa
           tempExtractPath = Path.Combine(tempPath, "Extracted");
           ExtractFile(sourcePath, tempExtractPath);
           tempPackagePath = Path.Combine(tempPath, Path.GetFileName(targetPath));
-          CreatePackage(tempPackagePath, tempExtractPath);
-          success = SignPackage(tempPackagePath, x509Certificate, handle, certificatePath, password);
+          success = CreatePackage(tempPackagePath, tempExtractPath)
+            && SignPackage(tempPackagePath, x509Certificate, handle, certificatePath, password);
           if (success)
             CopyFiles(tempPackagePath, targetPath);
-          DeleteFile(tempPath);
         }
         else
         {
@@ -392,6 +391,12 @@ namespace ZenvoRa
         excepMsg = excep;
         OutputMsg(excepMsg.Message);
         success = false;
+      }
+      finally
+      {
+        // The temp folder goes on the exception path too.
+        if (tempPath != null)
+          DeleteFile(tempPath);
       }
       if (success)
       {

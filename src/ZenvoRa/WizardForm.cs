@@ -117,12 +117,8 @@ namespace ZenvoRa
 
     #region Private members
 
-    /// <summary>
-    /// These are static, so the page list and the selection are shared by every WizardForm in the
-    /// process.
-    /// </summary>
-    private static List<WizardPage> m_pages = new List<WizardPage>();
-    private static int m_selectedIndex = -1;
+    private List<WizardPage> m_pages = new List<WizardPage>();
+    private int m_selectedIndex = -1;
 
     protected Button m_backButton;
     protected Button m_nextButton;
@@ -208,14 +204,13 @@ namespace ZenvoRa
         WizardPage page = m_pages[m_selectedIndex];
 
         // The form is hidden before OnWizardFinish runs. It closes only if both OnWizardFinish and
-        // OnKillActive return true.
+        // OnKillActive return true; otherwise it is shown again.
         Hide();
 
-        if (page.OnWizardFinish())
-        {
-          if (page.OnKillActive())
-            Close();
-        }
+        if (page.OnWizardFinish() && page.OnKillActive())
+          Close();
+        else
+          Show();
       }
     }
 
