@@ -46,7 +46,6 @@ class Arguments
   /// </summary>
   /// <returns>Whether console application run in silent mode.</returns>
   private bool m_silent;
-  [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
   public bool IsSilent() { return m_silent; }
 
   /// <summary>
@@ -54,7 +53,6 @@ class Arguments
   /// </summary>
   /// <returns>Whether show help for console application.</returns>
   private bool m_showHelp;
-  [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
   public bool IsShowHelp() { return m_showHelp; }
 
   /// <summary>
@@ -62,7 +60,6 @@ class Arguments
   /// </summary>
   /// <returns>Whether to remove all signatures.</returns>
   private bool m_removeSig;
-  [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
   public bool IsRemoveSig() { return m_removeSig; }
 
   /// <summary>

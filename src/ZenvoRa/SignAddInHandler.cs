@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Packaging;
 using System.Linq;
-using System.Runtime.InteropServices;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography;
 using System.Reflection;
@@ -63,7 +62,6 @@ namespace ZenvoRa
         System.Windows.Forms.MessageBox.Show(msg, GetString("AppName"));
     }
 
-    [return: MarshalAs(UnmanagedType.U1)]
     internal static bool ValidatePackage(string packagePath, ref bool hasSignature)
     {
       bool valid = false;
@@ -96,7 +94,6 @@ namespace ZenvoRa
       return valid;
     }
 
-    [return: MarshalAs(UnmanagedType.U1)]
     internal static bool CreatePackage(string packagePath, string sourcePath)
     {
       Package package = null;
@@ -190,7 +187,6 @@ namespace ZenvoRa
       }
     }
 
-    [return: MarshalAs(UnmanagedType.U1)]
     internal static bool SignPackage(string fileName, X509Certificate2 x509Certificate, IntPtr handle, string certificatePath, string password)
     {
       // Package.Open with only a path opens read/write, so the file is signed in place.
@@ -325,7 +321,6 @@ namespace ZenvoRa
       }
     }
 
-    [return: MarshalAs(UnmanagedType.U1)]
     internal static bool SignAddIn(string sourcePath,
                                  string targetPath,
                                  X509Certificate2 x509Certificate,
@@ -530,7 +525,6 @@ namespace ZenvoRa
       return m_isSigned;
     }
 
-    [return: MarshalAs(UnmanagedType.U1)]
     internal static bool IsPackageValid()
     {
       Exception excepMsg = null;
