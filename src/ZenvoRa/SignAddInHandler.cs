@@ -82,10 +82,6 @@ namespace ZenvoRa
         // Open and read failures propagate to the caller, and the package is closed either way.
         hasSignature = new PackageDigitalSignatureManager(package).Signatures.Count > 0;
       }
-      catch (Exception)
-      {
-        throw;
-      }
       finally
       {
         if (package != null)
@@ -246,8 +242,7 @@ namespace ZenvoRa
           if (parts.Count != 0)
           {
             // Succeeds only when Sign returns a signature.
-            bool sigResult = digSigManager.Sign(parts, x509Certificate, relSelectors) != null;
-            success = sigResult ? true : false;
+            success = digSigManager.Sign(parts, x509Certificate, relSelectors) != null;
           }
           else
             OutputMsg(GetString("ERROR_NoPartsToSign"));
@@ -305,20 +300,13 @@ namespace ZenvoRa
 
     internal static void CopyFiles(string sourcePath, string targetPath)
     {
-      try
+      string folderName = new FileInfo(targetPath).DirectoryName;
+      if (folderName != null && !Directory.Exists(folderName))
       {
-        string folderName = new FileInfo(targetPath).DirectoryName;
-        if (folderName != null && !Directory.Exists(folderName))
-        {
-          Directory.CreateDirectory(folderName);
-        }
-        // Overwrites an existing target.
-        File.Copy(sourcePath, targetPath, true);
+        Directory.CreateDirectory(folderName);
       }
-      catch (Exception)
-      {
-        throw;
-      }
+      // Overwrites an existing target.
+      File.Copy(sourcePath, targetPath, true);
     }
 
     internal static bool SignAddIn(string sourcePath,
@@ -330,7 +318,6 @@ namespace ZenvoRa
     {
       bool success = false;
       string tempPath = null, tempExtractPath = null, tempPackagePath = null;
-      Exception excepMsg = null;
       if (!File.Exists(sourcePath))
       {
         OutputMsg(GetString("FileNotExist"));
@@ -369,7 +356,7 @@ namespace ZenvoRa
         {
           // Valid package: sign a copy at the target, or the source itself when both paths match
           // ignoring case.
-          bool targetCopied = (0 != string.Compare(sourcePath, targetPath, true)) ? true : false;
+          bool targetCopied = 0 != string.Compare(sourcePath, targetPath, true);
           bool targetExists = File.Exists(targetPath);
           if (targetCopied)
             CopyFiles(sourcePath, targetPath);
@@ -383,8 +370,7 @@ namespace ZenvoRa
       }
       catch (Exception excep)
       {
-        excepMsg = excep;
-        OutputMsg(excepMsg.Message);
+        OutputMsg(excep.Message);
         success = false;
       }
       finally
@@ -413,7 +399,6 @@ namespace ZenvoRa
     {
       int removeSigRet = -1; // -1: Unkown Error, 0 - No Signature in the package, 1 - Removed all signatures from the package.
       PackageDigitalSignatureManager manager = null;
-      Exception excepMsg = null;
       Package package = null;
       try
       {
@@ -429,8 +414,7 @@ namespace ZenvoRa
       }
       catch (Exception excep)
       {
-        excepMsg = excep;
-        OutputMsg(excepMsg.Message);
+        OutputMsg(excep.Message);
       }
       finally
       {
@@ -493,7 +477,6 @@ namespace ZenvoRa
 
     internal static int IsPackageSigned()
     {
-      Exception excepMsg = null;
       // Recomputed while either cache is unknown. A package that has signatures but is not valid
       // has them removed from the source file.
       if (-1 == m_isSigned || -1 == m_isValid)
@@ -518,8 +501,7 @@ namespace ZenvoRa
         catch (Exception excep)
         {
           // On error the caches keep their old values, so -1 can be returned.
-          excepMsg = excep;
-          OutputMsg(excepMsg.Message);
+          OutputMsg(excep.Message);
         }
       }
       return m_isSigned;
@@ -527,7 +509,6 @@ namespace ZenvoRa
 
     internal static bool IsPackageValid()
     {
-      Exception excepMsg = null;
       // This never sets m_isSigned, so it re-validates on every call until IsPackageSigned has
       // run. On error m_isValid keeps its old value.
       if (-1 == m_isSigned || -1 == m_isValid)
@@ -539,11 +520,10 @@ namespace ZenvoRa
         }
         catch (Exception excep)
         {
-          excepMsg = excep;
-          OutputMsg(excepMsg.Message);
+          OutputMsg(excep.Message);
         }
       }
-      return (m_isValid == 1) ? true : false;
+      return m_isValid == 1;
     }
 
     /// <summary>

@@ -213,9 +213,8 @@ namespace ZenvoRa
         {
             // The page's window handle is passed so the certificate dialog has this page as its
             // owner.
-            IntPtr hWnd = this.Handle;
             // This throws if m_index is out of range or m_sigCol is unset.
-            m_sigCol[m_index].ShowCertificate(hWnd);
+            m_sigCol[m_index].ShowCertificate(Handle);
 
         }
 

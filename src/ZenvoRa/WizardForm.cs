@@ -25,8 +25,7 @@ namespace ZenvoRa
 
         // Finish sits where Next is, so swapping their visibility keeps the default button in the
         // same place.
-        System.Drawing.Point point = m_nextButton.Location;
-        m_finishButton.Location = point;
+        m_finishButton.Location = m_nextButton.Location;
 
         this.Controls.AddRange(new Control[] 
                               { 
@@ -96,9 +95,8 @@ namespace ZenvoRa
       {
         try
         {
-          System.ComponentModel.Container tempComponents = components;
-          if (tempComponents != null)
-            ((IDisposable)tempComponents).Dispose();
+          if (components != null)
+            components.Dispose();
         }
         finally
         {
