@@ -59,27 +59,27 @@ namespace ZenvoRa
     }
 
     /// <summary>
-    /// Flag bits: 1 enables Back and 2 enables Next. 4 or 8 replaces Next with Finish, and 8 also
-    /// disables Finish. For example, 6 gives Back off, Next enabled but hidden, and Finish shown
-    /// and enabled.
+    /// Back enables Back and Next enables Next. Finish or DisabledFinish replaces Next with Finish,
+    /// and DisabledFinish also disables Finish. For example, Next | Finish gives Back off, Next
+    /// enabled but hidden, and Finish shown and enabled.
     /// </summary>
     public void SetWizardButtons(WizardButton flags)
     {
       //Set Back enabled to true / false...
-      m_backButton.Enabled = (int)flags % 2 == 1 ? true : false; //WS_SHOW_BUTTON_BACK
+      m_backButton.Enabled = (flags & WizardButton.Back) != 0;
 
       //Set Next to true or false
-      m_nextButton.Enabled = (((int)flags / 2) % 2 == 1) ? true : false; //WS_SHOW_BUTTON_NEXT
+      m_nextButton.Enabled = (flags & WizardButton.Next) != 0;
 
       //Show Next?
-      int iTemp = (int)flags & 12;
-      m_nextButton.Visible = (iTemp == 0 ? true : false); //WS_SHOW_BUTTON_FINISH
+      WizardButton finishFlags = flags & (WizardButton.Finish | WizardButton.DisabledFinish);
+      m_nextButton.Visible = finishFlags == 0;
 
       //Set Finish to true or false
-      m_finishButton.Enabled = (((int)flags / 8) % 2 == 0) ? true : false; //WS_ENABLE_BUTTON_FINISH
+      m_finishButton.Enabled = (flags & WizardButton.DisabledFinish) == 0;
 
       //Show Finish?
-      m_finishButton.Visible = (iTemp != 0 ? true : false);
+      m_finishButton.Visible = finishFlags != 0;
 
       //If we are showing finish, then that is the AcceptButton, otherwise it's next...
       AcceptButton = m_finishButton.Visible ? (IButtonControl)m_finishButton : m_nextButton;
