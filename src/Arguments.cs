@@ -11,29 +11,29 @@ class Arguments
   /// <param name="args">An array of commandline arguments.</param>
   public Arguments(string[] args)
   {
-    string tmpStr;
+    string arg;
     // Any argument that matches no option becomes the source path, and the last one wins. With no
     // /r: or an empty one, the result path is the source, so it is signed in place.
     for (int i = 0; i < args.Length; i++)
     {
-      tmpStr = args[i];
+      arg = args[i];
       // Prefixes are case-sensitive and tested in this order, so "/rm" is not taken by "/r:". Any
       // argument starting with "/s" counts as silent. An empty "/p:" gives an empty password,
       // which SignPackage treats as none.
-      if (tmpStr.StartsWith("/r:"))
-        m_resultPath = tmpStr.Substring(3);
-      else if (tmpStr.StartsWith("/c:"))
-        m_certificatePath = tmpStr.Substring(3);
-      else if (tmpStr.StartsWith("/p:"))
-        m_password = tmpStr.Substring(3);
-      else if (tmpStr.StartsWith("/s")) //Silent
+      if (arg.StartsWith("/r:"))
+        m_resultPath = arg.Substring(3);
+      else if (arg.StartsWith("/c:"))
+        m_certificatePath = arg.Substring(3);
+      else if (arg.StartsWith("/p:"))
+        m_password = arg.Substring(3);
+      else if (arg.StartsWith("/s")) //Silent
         m_silent = true;
-      else if (tmpStr.StartsWith("/?")) //Display Help
+      else if (arg.StartsWith("/?")) //Display Help
         m_showHelp = true;
-      else if (tmpStr.StartsWith("/rm")) //Remove Signatures
+      else if (arg.StartsWith("/rm")) //Remove Signatures
         m_removeSig = true;
       else
-        m_sourcePath = tmpStr;
+        m_sourcePath = arg;
     }
 
     //if empty, sign the add-in file itself.

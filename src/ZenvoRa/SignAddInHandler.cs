@@ -151,9 +151,9 @@ namespace ZenvoRa
 
           // The content type is built from the extension, e.g. "dll/dll". Files without an
           // extension get "Unknown/Unknown".
-          string name = fileType + @"/" + fileType;
+          string contentType = fileType + @"/" + fileType;
 
-          PackagePart part = package.CreatePart(uri, name, CompressionOption.Maximum);
+          PackagePart part = package.CreatePart(uri, contentType, CompressionOption.Maximum);
           // Copy the data to the Document Part
           using (FileStream fileStream = new FileStream(fi.FullName, FileMode.Open, FileAccess.Read))
           {
@@ -174,12 +174,12 @@ namespace ZenvoRa
       // Copies in 4096-byte chunks until a read returns 0.
       int bufSize = 0x1000; //4096;
       byte[] buf = new byte[bufSize];
-      int outBytes = source.Read(buf, 0, bufSize);
+      int bytesRead = source.Read(buf, 0, bufSize);
 
-      while (outBytes > 0)
+      while (bytesRead > 0)
       {
-        target.Write(buf, 0, outBytes);
-        outBytes = source.Read(buf, 0, bufSize);
+        target.Write(buf, 0, bytesRead);
+        bytesRead = source.Read(buf, 0, bufSize);
       }
     }
 
@@ -275,7 +275,7 @@ namespace ZenvoRa
     /// Creates a new empty folder of its own under the system temp folder. DeleteFile removes it
     /// with all it holds.
     /// </summary>
-    internal static string GetTempPathW()
+    internal static string CreateTempFolder()
     {
       string path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
       Directory.CreateDirectory(path);
@@ -343,7 +343,7 @@ namespace ZenvoRa
         // copy it to the target only on success. The source file is not written here.
         if (!IsPackageValid())
         {
-          tempPath = GetTempPathW();
+          tempPath = CreateTempFolder();
           tempExtractPath = Path.Combine(tempPath, "Extracted");
           ExtractFile(sourcePath, tempExtractPath);
           tempPackagePath = Path.Combine(tempPath, Path.GetFileName(targetPath));
